@@ -95,6 +95,7 @@ namespace AuroraCAS
             // either source can switch it on. A config that is not a CASConfig makes the cast null
             // and this line throws.
             _isSimulBySetting = _CASConfig.IsSimul || _isSimulBySetting;
+            IsSimul = _isSimulBySetting;
 
             // If this device is SIMUL mode forcely, don't need to run below routine which connect to device.
             // Just return true as success to run next step.
