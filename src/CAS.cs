@@ -257,8 +257,6 @@ namespace AuroraCAS
             lock (LockThis)
             {
                 byte[] msgWrite = CreateWriteRequestMsg(CMD_SP1, stValue);
-                // If Write fails, no error is returned here; the later read-back comparison is
-                // what decides the result.
                 if (Write(msgWrite) == true)
                 {
                     // Set Msg는 응답으로 수신 메세지가 길이가 9로 설정됨 
@@ -273,6 +271,8 @@ namespace AuroraCAS
                         return DeviceConstants.ERR_COMM_TIMEOUT;
                    }
                 }
+                else
+                    return DeviceConstants.ERR_COMM_TIMEOUT;
                 
             }
             int Sp1 = 0;
@@ -311,6 +311,8 @@ namespace AuroraCAS
                         return DeviceConstants.ERR_COMM_TIMEOUT;
                     }
                 }
+                else
+                    return DeviceConstants.ERR_COMM_TIMEOUT;
 
             }
             int Sp2 = 0;
@@ -365,14 +367,14 @@ namespace AuroraCAS
                     }
 
                     byte signOfData = 0;
-                    // A failed Write skips parsing, so readData stays 0 and the method still
-                    // returns success.
                     readData = ExtractDoubleData(Receive_Msg, cmd, out signOfData);
                     // Only an explicit minus byte negates the value; any other sign byte leaves it
                     // positive.
                     if (signOfData == BYTE_MINUS_SIGN) // is minus
                         readData = -1.0 * readData;
                 }
+                else
+                    return DeviceConstants.ERR_COMM_TIMEOUT;
             }
             return DeviceConstants.RET_COM_SUCCESS;
         }
@@ -407,10 +409,10 @@ namespace AuroraCAS
                         Log.E("ReadError", "ReadIntData");
                         return DeviceConstants.ERR_COMM_TIMEOUT;
                     }
-                    // As in ReadDoubleData, a failed Write leaves readData at 0 and success is
-                    // returned.
                     readData = ExtractIntData(Receive_Msg, cmd);
                 }
+                else
+                    return DeviceConstants.ERR_COMM_TIMEOUT;
             }
             return DeviceConstants.RET_COM_SUCCESS;
         }

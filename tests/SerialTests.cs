@@ -117,4 +117,18 @@ public class OnlineTests
         Assert.Equal(DeviceConstants.RET_COM_SUCCESS, device.Deactivate());
         Assert.Equal(DeviceConstants.ERR_DEVICE_OR_DRIVER_NOT_INITIALIZED, device.SetSP1(15));
     }
+
+    [Fact]
+    public void ReportsACableThatIsGone()
+    {
+        var weightCable = new Cable();
+        var weighing = weightCable.Activate(out _);
+        var numberCable = new Cable();
+        var numbering = numberCable.Activate(out _);
+        weightCable.Dispose();
+        numberCable.Dispose();
+
+        Assert.Equal(DeviceConstants.ERR_COMM_TIMEOUT, weighing.GetCWT(out _));
+        Assert.Equal(DeviceConstants.ERR_COMM_TIMEOUT, numbering.GetSNO(out _));
+    }
 }
