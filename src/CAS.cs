@@ -133,28 +133,28 @@ namespace AuroraCAS
         {
             double CurrentWeight = 0;
             byte[] MsgData = new byte[22];
-            MsgData[0] = 0x02; //STX           [0]
-            MsgData[1] = 48;  //ADD 1st       [1]
-            MsgData[2] = 49;  //ADD2nd        [2]
+            MsgData[0] = BYTE_STX; //STX           [0]
+            MsgData[1] = BYTE_0;  //ADD 1st       [1]
+            MsgData[2] = BYTE_1;  //ADD2nd        [2]
             MsgData[3] = BYTE_REQ_READ;  //READ           [3]
-            MsgData[4] = 67;  //ASCII 'C'     [4]
+            MsgData[4] = BYTE_C;  //ASCII 'C'     [4]
             MsgData[5] = 87;  //ASCII 'W'     [5]
-            MsgData[6] = 84;  //ASCII 'T'     [6]
-            MsgData[7] = 83;  //ASCII 'S'     [7]
-            MsgData[8] = 84;  //ASCII 'T'     [8]
-            MsgData[9] = 78;  //ASCII 'N'     [9]
-            MsgData[10] = 84; //ASCII 'T'     [10]
-            MsgData[11] = 45; //MINUS SIGN    [11]
-            MsgData[12] = 48; //ASCII '0'     [12] 
-            MsgData[13] = 48; //ASCII '0'     [13]
-            MsgData[14] = 48; //ASCII '0'     [14]
+            MsgData[6] = BYTE_T;  //ASCII 'T'     [6]
+            MsgData[7] = BYTE_S;  //ASCII 'S'     [7]
+            MsgData[8] = BYTE_T;  //ASCII 'T'     [8]
+            MsgData[9] = BYTE_N;  //ASCII 'N'     [9]
+            MsgData[10] = BYTE_T; //ASCII 'T'     [10]
+            MsgData[11] = BYTE_MINUS_SIGN; //MINUS SIGN    [11]
+            MsgData[12] = BYTE_0; //ASCII '0'     [12] 
+            MsgData[13] = BYTE_0; //ASCII '0'     [13]
+            MsgData[14] = BYTE_0; //ASCII '0'     [14]
             MsgData[15] = 50; //ASCII '2'     [15]
             MsgData[16] = 55; //ASCII '7'     [16]
             MsgData[17] = 46; //ASCII '.'     [17]
             MsgData[18] = 54; //ASCII '6'     [18]
             MsgData[19] = 107;//ASCII 'k'     [19]
             MsgData[20] = 103;//ASCII 'g'     [20]
-            MsgData[21] = 0x03; //ETX            [21]
+            MsgData[21] = BYTE_ETX; //ETX            [21]
 
             byte signOfData = 0;
             CurrentWeight = ExtractDoubleData(MsgData, CMD_CWT, out signOfData);
@@ -463,14 +463,14 @@ namespace AuroraCAS
             byte[] msg = new byte[8];
             byte[] byteRead = System.Text.Encoding.Default.GetBytes(cmd);
 
-            msg[0] = 0x02; //STX
-            msg[1] = 0x30; //ADD 1st
-            msg[2] = 0x31; //ADD2nd
+            msg[0] = BYTE_STX; //STX
+            msg[1] = BYTE_0; //ADD 1st
+            msg[2] = BYTE_1; //ADD2nd
             msg[3] = BYTE_REQ_READ; //READ
             // The command must be three bytes; it fills offsets 4 to 6, leaving offset 7 as the
             // ETX slot of the eight-byte frame.
             Array.Copy(byteRead, 0, msg, 4, 3);
-            msg[msg.Length - 1] = 0x03; //ETX
+            msg[msg.Length - 1] = BYTE_ETX; //ETX
 
             return msg;
         }
@@ -485,15 +485,15 @@ namespace AuroraCAS
             byte[] msg = new byte[14];
             byte[] byteCmd = System.Text.Encoding.Default.GetBytes(cmd);
             var byteWriteData = System.Text.Encoding.Default.GetBytes(writeData);
-            msg[0] = 0x02; //STX
-            msg[1] = 0x30; //ADD 1st
-            msg[2] = 0x31; //ADD2nd
+            msg[0] = BYTE_STX; //STX
+            msg[1] = BYTE_0; //ADD 1st
+            msg[2] = BYTE_1; //ADD2nd
             msg[3] = BYTE_REQ_WRITE; //WRITE
             Array.Copy(byteCmd, 0, msg, 4, 3);
             // Exactly six data bytes are copied, so writeData must be at least six characters long
             // or Array.Copy throws.
             Array.Copy(byteWriteData, 0, msg, 7, 6);
-            msg[msg.Length - 1] = 0x03; //ETX
+            msg[msg.Length - 1] = BYTE_ETX; //ETX
 
             return msg;
         }
