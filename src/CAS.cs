@@ -132,7 +132,7 @@ namespace AuroraCAS
         public double testCWT()
         {
             double CurrentWeight = 0;
-            byte[] MsgData = new byte[22];
+            byte[] MsgData = new byte[LENGTH_RESPONSE_CWT_MSG];
             MsgData[0] = BYTE_STX; //STX           [0]
             MsgData[1] = BYTE_0;  //ADD 1st       [1]
             MsgData[2] = BYTE_1;  //ADD2nd        [2]
@@ -261,7 +261,7 @@ namespace AuroraCAS
                 {
                     // Set Msg는 응답으로 수신 메세지가 길이가 9로 설정됨 
                     // 벤더사 매뉴얼팩 참조
-                   byte[] Receive_Msg = new byte[9]; // write msg를 보낸 다음 장비가 쓰기만 했을 경우 9가 들어옴
+                   byte[] Receive_Msg = new byte[LENGTH_WRITE_RESPONSE_MSG]; // write msg를 보낸 다음 장비가 쓰기만 했을 경우 9가 들어옴
                    // The reply's content is not inspected; any frame of at least one byte counts
                    // as received, and success is decided only by the read-back below.
                    int b_length =base.ReadMessage(Receive_Msg, BYTE_STX, BYTE_ETX);//몇 비트의 데이터가 들어왔는지
@@ -303,7 +303,7 @@ namespace AuroraCAS
                 {
                     // Set Msg는 응답으로 수신 메세지가 길이가 9로 설정됨 
                     // 벤더사 매뉴얼팩 참조
-                    byte[] Receive_Msg = new byte[9];
+                    byte[] Receive_Msg = new byte[LENGTH_WRITE_RESPONSE_MSG];
                     int b_length = base.ReadMessage(Receive_Msg, BYTE_STX, BYTE_ETX);
                     if (b_length < 1)
                     {
@@ -425,7 +425,7 @@ namespace AuroraCAS
             string values = System.Text.Encoding.Default.GetString(msg);
             // Seven characters from offset 12 hold five integer digits, the decimal point and one
             // fraction digit, e.g. "00027.6".
-            string value = values.Substring(12, 7);
+            string value = values.Substring(12, LENGTH_DATA_CWT);
             return ConvertDataStringToDouble(value);
         }
 
@@ -434,7 +434,7 @@ namespace AuroraCAS
             string values = System.Text.Encoding.Default.GetString(msg);
             // Six ASCII digits start at offset 7, right after STX, the two address bytes, the
             // request code and the three-letter command.
-            string value = values.Substring(7, 6);
+            string value = values.Substring(7, LENGTH_DATA);
             return ConvertDataStringToInt(value);
         }
                 
@@ -449,8 +449,8 @@ namespace AuroraCAS
         {
             // Only the first five characters and the one after the point are parsed; the point at
             // index 5 is skipped, so "00027.6" gives 27 + 6 * 0.1 = 27.6.
-            string value1 = valueStr.Substring(0, 5);
-            string value2 = valueStr.Substring(6, 1);
+            string value1 = valueStr.Substring(0, LENGTH_DATA_INTEGER);
+            string value2 = valueStr.Substring(6, LENGTH_DATA_DECIMAL_FRACTION);
             return (Convert.ToDouble(value1) + (Convert.ToDouble(value2) * 0.1));
         }
 
@@ -460,7 +460,7 @@ namespace AuroraCAS
         {
             // The read frame is STX, address, request code, command and ETX, eight bytes as
             // LENGTH_DEFAULT_MSG describes.
-            byte[] msg = new byte[8];
+            byte[] msg = new byte[LENGTH_DEFAULT_MSG];
             byte[] byteRead = System.Text.Encoding.Default.GetBytes(cmd);
 
             msg[0] = BYTE_STX; //STX
@@ -469,7 +469,7 @@ namespace AuroraCAS
             msg[3] = BYTE_REQ_READ; //READ
             // The command must be three bytes; it fills offsets 4 to 6, leaving offset 7 as the
             // ETX slot of the eight-byte frame.
-            Array.Copy(byteRead, 0, msg, 4, 3);
+            Array.Copy(byteRead, 0, msg, 4, LENGTH_CMD);
             msg[msg.Length - 1] = BYTE_ETX; //ETX
 
             return msg;
@@ -482,17 +482,17 @@ namespace AuroraCAS
         {
             // The write frame adds six data bytes to the read layout, fourteen in all, matching
             // LENGTH_WRITE_REQUEST_MSG.
-            byte[] msg = new byte[14];
+            byte[] msg = new byte[LENGTH_WRITE_REQUEST_MSG];
             byte[] byteCmd = System.Text.Encoding.Default.GetBytes(cmd);
             var byteWriteData = System.Text.Encoding.Default.GetBytes(writeData);
             msg[0] = BYTE_STX; //STX
             msg[1] = BYTE_0; //ADD 1st
             msg[2] = BYTE_1; //ADD2nd
             msg[3] = BYTE_REQ_WRITE; //WRITE
-            Array.Copy(byteCmd, 0, msg, 4, 3);
+            Array.Copy(byteCmd, 0, msg, 4, LENGTH_CMD);
             // Exactly six data bytes are copied, so writeData must be at least six characters long
             // or Array.Copy throws.
-            Array.Copy(byteWriteData, 0, msg, 7, 6);
+            Array.Copy(byteWriteData, 0, msg, 7, LENGTH_DATA);
             msg[msg.Length - 1] = BYTE_ETX; //ETX
 
             return msg;
