@@ -121,6 +121,7 @@ public class OnlineTests
     [Fact]
     public void ReportsACableThatIsGone()
     {
+        // One cable per read: on a port whose peer is gone only the first write fails, a second one blocks.
         var weightCable = new Cable();
         var weighing = weightCable.Activate(out _);
         var numberCable = new Cable();
